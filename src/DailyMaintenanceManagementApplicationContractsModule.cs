@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace Jalrinix.DailyMaintenanceManagement;
+
+public class DailyMaintenanceManagementApplicationContractsModule : AbpModule
+{
+}

@@ -1,0 +1,24 @@
+using Volo.Abp.Application.Dtos;
+
+namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Dtos;
+
+public class DailyMaintenanceSnapshotDto : EntityDto<Guid>
+{
+    public Guid DailyMaintenanceId { get; set; }
+    public string Version { get; set; }
+    public string Content { get; set; }
+    public DateTime CreationTime { get; set; }
+}
+
+public class DailyMaintenanceSnapshotGetListInput : PagedAndSortedResultRequestDto
+{
+    public Guid? DailyMaintenanceId { get; set; }
+    public string? Version { get; set; }
+}
+
+public class CreateUpdateDailyMaintenanceSnapshotDto
+{
+    public Guid DailyMaintenanceId { get; set; }
+    public string Version { get; set; }
+    public string Content { get; set; }
+}

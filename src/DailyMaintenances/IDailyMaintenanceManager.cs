@@ -1,0 +1,16 @@
+namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
+
+public interface IDailyMaintenanceManager
+{
+    /// <summary>
+    /// 保存方案当前版本的快照
+    /// </summary>
+    Task CreateSnapshotAsync(DailyMaintenance dailyMaintenance);
+
+    Task CreateSnapshotAsync(Guid dailyMaintenanceId);
+
+    /// <summary>
+    /// 当前版本为方案本身，否则从该版本的快照还原，没有则为 null
+    /// </summary>
+    Task<DailyMaintenance?> GetByVersionAsync(Guid dailyMaintenanceId, string version);
+}

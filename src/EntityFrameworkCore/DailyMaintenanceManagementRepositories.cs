@@ -1,0 +1,26 @@
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenancePackages;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrderResults;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
+using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.Uow;
+
+namespace Jalrinix.DailyMaintenanceManagement.EntityFrameworkCore;
+
+public class EfCoreDailyMaintenanceDeviceRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenanceDevice, Guid>(dbContext, unitOfWorkManager), IDailyMaintenanceDeviceRepository;
+
+public class EfCoreDailyMaintenanceSnapshotRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenanceSnapshot, Guid>(dbContext, unitOfWorkManager), IDailyMaintenanceSnapshotRepository;
+
+public class EfCoreDailyMaintenancePackageRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenancePackage, Guid>(dbContext, unitOfWorkManager), IDailyMaintenancePackageRepository;
+
+public class EfCoreDailyMaintenanceWorkOrderDeviceRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenanceWorkOrderDevice, Guid>(dbContext, unitOfWorkManager), IDailyMaintenanceWorkOrderDeviceRepository;
+
+public class EfCoreDailyMaintenanceWorkOrderTeamWorkerRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenanceWorkOrderTeamWorker, Guid>(dbContext, unitOfWorkManager), IDailyMaintenanceWorkOrderTeamWorkerRepository;
+
+public class EfCoreDailyMaintenanceWorkOrderResultRepository(DailyMaintenanceManagementDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
+    : EfCoreRepository<DailyMaintenanceManagementDbContext, DailyMaintenanceWorkOrderResult, Guid>(dbContext, unitOfWorkManager), IDailyMaintenanceWorkOrderResultRepository;

@@ -1,0 +1,8 @@
+namespace Jalrinix.DailyMaintenanceManagement.Localization;
+
+/// <summary>
+/// 日常维保模块的本地化资源
+/// </summary>
+public class DailyMaintenanceManagementResource
+{
+}

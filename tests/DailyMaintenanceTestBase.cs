@@ -1,0 +1,70 @@
+using System.Security.Claims;
+using Jalrinix.DailyMaintenanceManagement.EntityFrameworkCore;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp;
+using Volo.Abp.Autofac;
+using Volo.Abp.Modularity;
+using Volo.Abp.MultiTenancy;
+using Volo.Abp.Security.Claims;
+using Volo.Abp.Uow;
+
+namespace Jalrinix.DailyMaintenanceManagement;
+
+[DependsOn(typeof(DailyMaintenanceManagementApplicationModule), typeof(DailyMaintenanceManagementEntityFrameworkCoreModule))]
+public class DailyMaintenanceManagementTestModule : AbpModule
+{
+}
+
+/// <summary>
+/// Starts the modules as the host does, on an in-memory SQLite database; each call runs like a request.
+/// </summary>
+public abstract class DailyMaintenanceTestBase : IDisposable
+{
+    protected static readonly Guid TenantId = Guid.Parse("3a0f9000-0000-0000-0000-000000000001");
+    protected static readonly Guid UserId = Guid.Parse("3a0f8000-0000-0000-0000-000000000001");
+    protected static readonly Guid[] DeviceIds = [Guid.Parse("3a0f1000-0000-0000-0000-000000000001"), Guid.Parse("3a0f1000-0000-0000-0000-000000000002")];
+
+    private readonly SqliteConnection _connection;
+    private readonly IAbpApplicationWithExternalServiceProvider _application;
+    protected IServiceProvider ServiceProvider { get; }
+
+    protected DailyMaintenanceTestBase()
+    {
+        var connectionString = $"Data Source=test{Guid.NewGuid():N};Mode=Memory;Cache=Shared";
+        _connection = new SqliteConnection(connectionString);
+        _connection.Open();
+        var services = new ServiceCollection();
+        services.ReplaceConfiguration(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:Default"] = connectionString,
+            ["Abp:Telemetry:IsEnabled"] = "false"
+        }).Build());
+        _application = services.AddApplication<DailyMaintenanceManagementTestModule>();
+        ServiceProvider = AbpAutofacServiceProviderFactory.Build(services);
+        _application.Initialize(ServiceProvider);
+    }
+
+    protected async Task<T> CallAsync<TService, T>(Func<TService, Task<T>> action, Guid? userId = null) where TService : notnull
+    {
+        using var scope = ServiceProvider.CreateScope();
+        using var tenant = scope.ServiceProvider.GetRequiredService<ICurrentTenant>().Change(TenantId);
+        using var principal = scope.ServiceProvider.GetRequiredService<ICurrentPrincipalAccessor>().Change(new ClaimsPrincipal(new ClaimsIdentity(
+            [new Claim(ClaimTypes.NameIdentifier, (userId ?? UserId).ToString()), new Claim(ClaimTypes.Name, "alice")], "Test")));
+        using var unitOfWork = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>().Begin();
+        var result = await action(scope.ServiceProvider.GetRequiredService<TService>());
+        await unitOfWork.CompleteAsync();
+        return result;
+    }
+
+    protected Task CallAsync<TService>(Func<TService, Task> action, Guid? userId = null) where TService : notnull
+        => CallAsync<TService, bool>(async service => { await action(service); return true; }, userId);
+
+    public void Dispose()
+    {
+        _application.Shutdown();
+        _application.Dispose();
+        _connection.Dispose();
+    }
+}
