@@ -1,4 +1,6 @@
 using System.Security.Claims;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Dtos;
 using Jalrinix.DailyMaintenanceManagement.EntityFrameworkCore;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Configuration;
@@ -17,14 +19,14 @@ public class DailyMaintenanceManagementTestModule : AbpModule
 {
 }
 
-/// <summary>
-/// Starts the modules as the host does, on an in-memory SQLite database; each call runs like a request.
-/// </summary>
+// Starts the modules as the host does, on an in-memory SQLite database; each call runs like a request.
 public abstract class DailyMaintenanceTestBase : IDisposable
 {
     protected static readonly Guid TenantId = Guid.Parse("3a0f9000-0000-0000-0000-000000000001");
     protected static readonly Guid UserId = Guid.Parse("3a0f8000-0000-0000-0000-000000000001");
+    protected static readonly Guid UnitId = Guid.Parse("3a0f0000-0000-0000-0000-000000000002");
     protected static readonly Guid[] DeviceIds = [Guid.Parse("3a0f1000-0000-0000-0000-000000000001"), Guid.Parse("3a0f1000-0000-0000-0000-000000000002")];
+    protected static readonly Guid[] ItemIds = [Guid.NewGuid(), Guid.NewGuid()];
 
     private readonly SqliteConnection _connection;
     private readonly IAbpApplicationWithExternalServiceProvider _application;
@@ -60,6 +62,22 @@ public abstract class DailyMaintenanceTestBase : IDisposable
 
     protected Task CallAsync<TService>(Func<TService, Task> action, Guid? userId = null) where TService : notnull
         => CallAsync<TService, bool>(async service => { await action(service); return true; }, userId);
+
+    // Draws up a plan of the two devices with two items each, and waits for the draw-up job to give them their SOPs.
+    protected async Task<DailyMaintenanceDto> DrawUpPlanAsync(string name = "Line A daily", DailyMaintenanceCronType cronType = DailyMaintenanceCronType.None)
+    {
+        await CallAsync<IDailyMaintenanceAppService>(s => s.DrawUpAsync(new DailyMaintenanceDrawUpInput
+        {
+            Name = name, CronType = cronType, OrganizationUnitId = UnitId,
+            Models = [new() { DeviceModelId = Guid.NewGuid(), DeviceModelName = "M1", DeviceIds = [.. DeviceIds], CompanyListDataItemIds = [.. ItemIds] }]
+        }));
+        for (var i = 0; i < 100; i++, await Task.Delay(200))
+        {
+            var plan = (await CallAsync<IDailyMaintenanceAppService, Volo.Abp.Application.Dtos.PagedResultDto<DailyMaintenanceDto>>(s => s.GetListAsync(new() { Filter = name }))).Items.Single();
+            if (plan.State == DailyMaintenanceState.DrawnUp) return plan;
+        }
+        throw new TimeoutException("The draw-up job did not finish.");
+    }
 
     public void Dispose()
     {

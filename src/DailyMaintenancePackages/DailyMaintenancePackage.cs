@@ -3,9 +3,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenancePackages;
 
-/// <summary>
-/// 保养包：方案某个版本在一个计划周期内的执行记录
-/// </summary>
+// 保养包：方案某个版本在一个计划周期内的执行记录
 public class DailyMaintenancePackage : CreationAuditedAggregateRoot<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }

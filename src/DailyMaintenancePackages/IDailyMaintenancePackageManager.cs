@@ -5,9 +5,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenancePackages;
 
 public interface IDailyMaintenancePackageManager
 {
-    /// <summary>
-    /// 按方案当前版本生成保养包及其工单、工单结果；工单和结果在此保存，保养包由调用方保存
-    /// </summary>
+    // 按方案当前版本生成保养包及其工单、工单结果；工单和结果在此保存，保养包由调用方保存
     Task<DailyMaintenancePackage> CreateByDailyMaintenanceAsync(DailyMaintenance dailyMaintenance, DateTime planBeginTime, DateTime planEndTime);
 }
 

@@ -11,9 +11,7 @@ public enum DailyMaintenanceWorkOrderResultState
     NotOk = 2
 }
 
-/// <summary>
-/// 工单结果：工单中一台设备的一个保养项
-/// </summary>
+// 工单结果：工单中一台设备的一个保养项
 public class DailyMaintenanceWorkOrderResult : AggregateRoot<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }

@@ -4,9 +4,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
-/// <summary>
-/// 日常维保工单
-/// </summary>
+// 日常维保工单
 public class DailyMaintenanceWorkOrder : CreationAuditedAggregateRoot<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }
@@ -45,9 +43,7 @@ public class DailyMaintenanceWorkOrder : CreationAuditedAggregateRoot<Guid>, IMu
         TenantId = tenantId;
     }
 
-    /// <summary>
-    /// 超期：实际完成时间（未完成为现在）晚于计划结束时间
-    /// </summary>
+    // 超期：实际完成时间（未完成为现在）晚于计划结束时间
     public bool Deferred() => (RealEndTime ?? DateTime.Now) > EndTime;
 
     public void AddDevice(DailyMaintenanceWorkOrderDevice device) => Devices.Add(device);
@@ -87,9 +83,7 @@ public class DailyMaintenanceWorkOrder : CreationAuditedAggregateRoot<Guid>, IMu
         State = DailyMaintenanceWorkOrderState.Closed;
     }
 
-    /// <summary>
-    /// 所有设备都已完成时完成工单
-    /// </summary>
+    // 所有设备都已完成时完成工单
     public void TryComplete()
     {
         if (Devices.All(x => x.IsCompleted))

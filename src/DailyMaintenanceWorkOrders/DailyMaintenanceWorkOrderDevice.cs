@@ -3,16 +3,12 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
-/// <summary>
-/// 工单设备
-/// </summary>
+// 工单设备
 public class DailyMaintenanceWorkOrderDevice : Entity<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }
     public Guid DailyMaintenanceWorkOrderId { get; private set; }
-    /// <summary>
-    /// 分组，为设备Id的文本
-    /// </summary>
+    // 分组，为设备Id的文本
     public string Group { get; private set; }
     public Guid? ParentDeviceId { get; private set; }
     public Guid DeviceId { get; private set; }
@@ -48,9 +44,7 @@ public class DailyMaintenanceWorkOrderDevice : Entity<Guid>, IMultiTenant
     public void Complete() => IsCompleted = true;
 }
 
-/// <summary>
-/// 工单设备的执行人
-/// </summary>
+// 工单设备的执行人
 public class DailyMaintenanceWorkOrderDeviceExecutor : Entity
 {
     public Guid DailyMaintenanceWorkOrderDeviceId { get; private set; }
@@ -61,9 +55,7 @@ public class DailyMaintenanceWorkOrderDeviceExecutor : Entity
     }
 }
 
-/// <summary>
-/// 工单设备关联的其他工单
-/// </summary>
+// 工单设备关联的其他工单
 public class DailyMaintenanceWorkOrderDeviceWorkOrder : Entity
 {
     public Guid DailyMaintenanceWorkOrderDeviceId { get; private set; }

@@ -1,8 +1,6 @@
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
-/// <summary>
-/// 工单状态，数值由客户端传入，顺序不能改变：大于处理中的为已结束
-/// </summary>
+// 工单状态，数值由客户端传入，顺序不能改变：大于处理中的为已结束
 public enum DailyMaintenanceWorkOrderState
 {
     Created = 0,

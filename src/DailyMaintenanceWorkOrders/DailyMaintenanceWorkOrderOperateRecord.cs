@@ -2,9 +2,7 @@ using Volo.Abp.Domain.Entities;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
-/// <summary>
-/// 工单操作记录：暂停、关闭、借机
-/// </summary>
+// 工单操作记录：暂停、关闭、借机
 public class DailyMaintenanceWorkOrderOperateRecord : Entity<Guid>
 {
     public Guid DailyMaintenanceWorkOrderId { get; private set; }

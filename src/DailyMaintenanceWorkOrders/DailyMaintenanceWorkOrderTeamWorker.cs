@@ -2,9 +2,7 @@ using Volo.Abp.Domain.Entities;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
-/// <summary>
-/// 工单协作人
-/// </summary>
+// 工单协作人
 public class DailyMaintenanceWorkOrderTeamWorker : Entity<Guid>
 {
     public Guid DailyMaintenanceWorkOrderId { get; private set; }

@@ -5,9 +5,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
 public interface IDailyMaintenanceWorkOrderManager
 {
-    /// <summary>
-    /// 记录借机流程
-    /// </summary>
+    // 记录借机流程
     Task RecordBorrowReturnAsync(DailyMaintenanceWorkOrder workOrder, Guid operatorId, DateTime operateTime, string reason, Guid processInstanceId,
         string processInstanceCode, string remark);
 }

@@ -5,9 +5,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 
 public interface IDailyMaintenanceWorkOrderRepository : IRepository<DailyMaintenanceWorkOrder, Guid>
 {
-    /// <summary>
-    /// states 为要保留的状态，为空不过滤；ids 不为 null 时只取这些工单；organizationUnitIds 为空不过滤
-    /// </summary>
+    // states 为要保留的状态，为空不过滤；ids 不为 null 时只取这些工单；organizationUnitIds 为空不过滤
     Task<List<DailyMaintenanceWorkOrder>> GetListAsync(string? filter, Guid? dailyMaintenanceId, Guid? dailyMaintenancePackageId, List<Guid> organizationUnitIds,
         Guid? deviceId, string? devicePosition, bool? isDeferred, List<DailyMaintenanceWorkOrderState> states, DailyMaintenanceAuditState? auditState, List<Guid>? ids,
         Guid? executor, DateTime? createBeginTime, DateTime? createEndTime, DateTime? planBeginTime, DateTime? planEndTime, DateTime? realBeginTime,
@@ -18,9 +16,7 @@ public interface IDailyMaintenanceWorkOrderRepository : IRepository<DailyMainten
         Guid? executor, DateTime? createBeginTime, DateTime? createEndTime, DateTime? planBeginTime, DateTime? planEndTime, DateTime? realBeginTime,
         DateTime? realEndTime, bool? includeDetails);
 
-    /// <summary>
-    /// 保养包中包含该设备的工单
-    /// </summary>
+    // 保养包中包含该设备的工单
     Task<DailyMaintenanceWorkOrder> GetByDeviceIdAsync(Guid packageId, Guid deviceId);
 }
 

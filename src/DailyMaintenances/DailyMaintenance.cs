@@ -3,9 +3,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 日常保养方案
-/// </summary>
+// 日常保养方案
 public class DailyMaintenance : CreationAuditedAggregateRoot<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }
@@ -54,9 +52,7 @@ public class DailyMaintenance : CreationAuditedAggregateRoot<Guid>, IMultiTenant
 
     public void Disable() => IsEnabled = false;
 
-    /// <summary>
-    /// 编制中，后台任务完成后为已编制
-    /// </summary>
+    // 编制中，后台任务完成后为已编制
     public void DrawUp() => State = DailyMaintenanceState.DrawingUp;
 
     public void CompleteDrawUp() => State = DailyMaintenanceState.DrawnUp;

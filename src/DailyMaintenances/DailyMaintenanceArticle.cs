@@ -2,9 +2,7 @@ using Volo.Abp.Domain.Entities;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 方案绑定的文章
-/// </summary>
+// 方案绑定的文章
 public class DailyMaintenanceArticle : Entity
 {
     public Guid DailyMaintenanceId { get; private set; }

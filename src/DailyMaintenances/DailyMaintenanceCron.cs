@@ -3,9 +3,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 时间策略，设备以逗号连接保存
-/// </summary>
+// 时间策略，设备以逗号连接保存
 public class DailyMaintenanceCron : Entity<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }

@@ -4,9 +4,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 方案设备
-/// </summary>
+// 方案设备
 public class DailyMaintenanceDevice : Entity<Guid>, IMultiTenant, IHasCreationTime
 {
     public Guid? TenantId { get; private set; }
@@ -14,9 +12,7 @@ public class DailyMaintenanceDevice : Entity<Guid>, IMultiTenant, IHasCreationTi
     public Guid DailyMaintenanceId { get; private set; }
     public string? Remark { get; private set; }
     public DailyMaintenanceDeviceState State { get; private set; }
-    /// <summary>
-    /// 分组，为设备Id的文本
-    /// </summary>
+    // 分组，为设备Id的文本
     public string Group { get; private set; }
     public Guid? ParentDeviceId { get; private set; }
     public Guid DeviceId { get; private set; }

@@ -3,9 +3,7 @@ using Volo.Abp.Domain.Entities;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 方案机种，设备和保养项以逗号连接保存
-/// </summary>
+// 方案机种，设备和保养项以逗号连接保存
 public class DailyMaintenanceDeviceModel : Entity, IHasExtraProperties
 {
     public Guid DailyMaintenanceId { get; private set; }

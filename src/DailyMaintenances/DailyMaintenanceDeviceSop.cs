@@ -3,9 +3,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 设备保养标准，一个保养项一条
-/// </summary>
+// 设备保养标准，一个保养项一条
 public class DailyMaintenanceDeviceSop : Entity<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }

@@ -5,9 +5,7 @@ using Volo.Abp.Guids;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 编制：每台设备按其机种的保养项生成保养标准，完成后方案为已编制
-/// </summary>
+// 编制：每台设备按其机种的保养项生成保养标准，完成后方案为已编制
 public class DailyMaintenanceDrawUpJob(IDailyMaintenanceRepository dailyMaintenanceRepository, IGuidGenerator guidGenerator)
     : AsyncBackgroundJob<DailyMaintenanceDrawUpArgs>, ITransientDependency
 {

@@ -1,8 +1,6 @@
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 方案状态，发布及以后的状态不能编辑
-/// </summary>
+// 方案状态，发布及以后的状态不能编辑
 public enum DailyMaintenanceState
 {
     None = 0,
@@ -18,9 +16,7 @@ public enum DailyMaintenanceAuditState
     AuditPass = 2
 }
 
-/// <summary>
-/// 时间策略类型，None 为手动触发
-/// </summary>
+// 时间策略类型，None 为手动触发
 public enum DailyMaintenanceCronType
 {
     None = 0,

@@ -67,8 +67,8 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
             var result = new List<DailyMaintenanceWithRecordsDto>();
 
             // Null plans from the left join are skipped here, so sessions without a plan that
-            // passed the filters are never returned.
-            foreach (var dailyMaintenance in dailyMaintenances.Where(x => x != null).OrderBy(x => x.CreationTime))
+            // passed the filters are never returned. A plan comes once a session, so each is taken once.
+            foreach (var dailyMaintenance in dailyMaintenances.Where(x => x != null).Distinct().OrderBy(x => x.CreationTime))
             {
                 // Sessions come only from the year-filtered list, so each plan lists only that
                 // year's sessions, in start order.

@@ -3,9 +3,7 @@ using Volo.Abp.MultiTenancy;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 
-/// <summary>
-/// 方案某个版本的快照，Content 为方案的 JSON
-/// </summary>
+// 方案某个版本的快照，Content 为方案的 JSON
 public class DailyMaintenanceSnapshot : CreationAuditedAggregateRoot<Guid>, IMultiTenant
 {
     public Guid? TenantId { get; private set; }

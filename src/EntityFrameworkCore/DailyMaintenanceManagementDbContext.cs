@@ -7,9 +7,7 @@ using Volo.Abp.EntityFrameworkCore;
 
 namespace Jalrinix.DailyMaintenanceManagement.EntityFrameworkCore;
 
-/// <summary>
-/// 聚合的子集合随聚合一起加载
-/// </summary>
+// 聚合的子集合随聚合一起加载
 public class DailyMaintenanceManagementDbContext(DbContextOptions<DailyMaintenanceManagementDbContext> options)
     : AbpDbContext<DailyMaintenanceManagementDbContext>(options)
 {

@@ -16,9 +16,7 @@ public class DailyMaintenanceManagementEntityFrameworkCoreModule : AbpModule
             options.UseSqlite(connectionString, sqlite => sqlite.UseQuerySplittingBehavior(QuerySplittingBehavior.SplitQuery)));
     }
 
-    /// <summary>
-    /// 数据库不存在时创建
-    /// </summary>
+    // 数据库不存在时创建
     public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)
     {
         using var scope = context.ServiceProvider.CreateScope();

@@ -39,9 +39,7 @@ public class EfCoreDailyMaintenanceWorkOrderRepository(DailyMaintenanceManagemen
                ?? throw new EntityNotFoundException(typeof(DailyMaintenanceWorkOrder));
     }
 
-    /// <summary>
-    /// 超期与工单的 Deferred() 相同：实际完成时间（未完成为现在）晚于计划结束时间
-    /// </summary>
+    // 超期与工单的 Deferred() 相同：实际完成时间（未完成为现在）晚于计划结束时间
     private async Task<IQueryable<DailyMaintenanceWorkOrder>> GetFilteredQueryAsync(string? filter, Guid? dailyMaintenanceId, Guid? dailyMaintenancePackageId,
         List<Guid> organizationUnitIds, Guid? deviceId, string? devicePosition, bool? isDeferred, List<DailyMaintenanceWorkOrderState> states,
         DailyMaintenanceAuditState? auditState, List<Guid>? ids, Guid? executor, DateTime? createBeginTime, DateTime? createEndTime, DateTime? planBeginTime,

@@ -1,8 +1,6 @@
 namespace Jalrinix.DailyMaintenanceManagement.Localization;
 
-/// <summary>
-/// 日常维保模块的本地化资源
-/// </summary>
+// 日常维保模块的本地化资源
 public class DailyMaintenanceManagementResource
 {
 }

@@ -3,9 +3,7 @@ using Volo.Abp.SettingManagement;
 
 namespace Jalrinix.DailyMaintenanceManagement.Settings;
 
-/// <summary>
-/// 读取当前租户的工单设置，名称与设置服务相同
-/// </summary>
+// 读取当前租户的工单设置，名称与设置服务相同
 public interface IDailyMaintenanceSettingManager
 {
     Task<bool> IsAutoBorrowAsync();

@@ -89,7 +89,7 @@ namespace Volo.Abp.Application
         }
     }
 
-    /// <summary>Sign-in is a stand-in: every named policy asks only for an authenticated user.</summary>
+    // Sign-in is a stand-in: every named policy asks only for an authenticated user.
     public class AuthenticatedUserPolicyProvider : IAuthorizationPolicyProvider
     {
         private static readonly AuthorizationPolicy Policy = new AuthorizationPolicyBuilder().RequireAuthenticatedUser().Build();

@@ -32,7 +32,7 @@ namespace Volo.Abp.Domain.Repositories
 
 namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 {
-    /// <summary>Children load with their aggregate through the model's AutoInclude, so includeDetails changes nothing.</summary>
+    // Children load with their aggregate through the model's AutoInclude, so includeDetails changes nothing.
     public class EfCoreRepository<TDbContext, TEntity, TKey>(TDbContext dbContext, IUnitOfWorkManager unitOfWorkManager)
         : IRepository<TEntity, TKey>, ITransientDependency
         where TDbContext : DbContext
@@ -173,7 +173,7 @@ namespace Volo.Abp.Uow
         public bool IsTransactional { get; } = isTransactional;
     }
 
-    /// <summary>One per scope (a request or a background job): every unit of work in it saves the same DbContexts.</summary>
+    // One per scope (a request or a background job): every unit of work in it saves the same DbContexts.
     public class UnitOfWorkManager : IUnitOfWorkManager, IScopedDependency
     {
         private readonly List<DbContext> _dbContexts = [];

@@ -40,7 +40,7 @@ namespace Volo.Abp.AutoMapper
         }
     }
 
-    /// <summary>One mapper for every module's maps; its configuration is built and validated at start.</summary>
+    // One mapper for every module's maps; its configuration is built and validated at start.
     public class AbpAutoMapperModule : AbpModule
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
@@ -112,7 +112,7 @@ namespace Volo.Abp.SettingManagement
         Task SetForCurrentTenantAsync(string name, string? value);
     }
 
-    /// <summary>Values per tenant, in memory; a setting without a value gives its definition's default.</summary>
+    // Values per tenant, in memory; a setting without a value gives its definition's default.
     public class SettingManager : ISettingManager, ISingletonDependency, ISettingDefinitionContext
     {
         private readonly ConcurrentDictionary<(Guid?, string), string?> _values = new();
@@ -167,7 +167,7 @@ namespace Volo.Abp.BackgroundJobs
         Task<string> EnqueueAsync<TArgs>(TArgs args, BackgroundJobPriority priority = BackgroundJobPriority.Normal, TimeSpan? delay = null);
     }
 
-    /// <summary>Runs the job after the delay, in-process, in a new scope under the args' tenant, and saves its unit of work.</summary>
+    // Runs the job after the delay, in-process, in a new scope under the args' tenant, and saves its unit of work.
     public class BackgroundJobManager(IServiceScopeFactory scopeFactory, ICurrentTenant currentTenant, ILogger<BackgroundJobManager> logger)
         : IBackgroundJobManager, ISingletonDependency
     {

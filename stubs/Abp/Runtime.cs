@@ -123,7 +123,7 @@ namespace Volo.Abp.Caching
         Task<TCacheItem> GetOrAddAsync(string key, Func<Task<TCacheItem>> factory, Func<DistributedCacheEntryOptions>? optionsFactory = null);
     }
 
-    /// <summary>Items are JSON in Microsoft's IDistributedCache, keyed by item type and current tenant.</summary>
+    // Items are JSON in Microsoft's IDistributedCache, keyed by item type and current tenant.
     public class DistributedCache<TCacheItem>(IDistributedCache cache, ICurrentTenant currentTenant) : IDistributedCache<TCacheItem> where TCacheItem : class
     {
         public async Task<TCacheItem> GetOrAddAsync(string key, Func<Task<TCacheItem>> factory, Func<DistributedCacheEntryOptions>? optionsFactory = null)
@@ -149,7 +149,7 @@ namespace Volo.Abp.DistributedLocking
         Task<IAbpDistributedLockHandle?> TryAcquireAsync(string name, TimeSpan timeout = default);
     }
 
-    /// <summary>An in-process keyed lock: a name held by one caller gives the others null.</summary>
+    // An in-process keyed lock: a name held by one caller gives the others null.
     public class AbpDistributedLock : IAbpDistributedLock, ISingletonDependency
     {
         private readonly ConcurrentDictionary<string, SemaphoreSlim> _locks = new();

@@ -80,7 +80,7 @@ namespace Jalrinix.AssetManagement.BorrowAndReturns
             Guid applicantId, Guid organizationUnitId, DateTime beginTime, DateTime endTime);
     }
 
-    /// <summary>The borrow process's first task is the applicant's.</summary>
+    // The borrow process's first task is the applicant's.
     public class BorrowAbpFlowableHelper(ProcessInstanceStore store) : IBorrowAbpFlowableHelper, ITransientDependency
     {
         public Task<FlowableProcessInstanceDto> StartAssetBorrowFlowInstanceAsync(List<Guid> assetIds, string businessType, string businessId, string title,

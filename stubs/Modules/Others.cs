@@ -20,7 +20,7 @@ namespace DataPipeline.Application.Contracts.OrgaizationUnits
         Task<ListResultDto<HdOrganizationUnitDto>> GetListAllAsync(Guid organizationUnitId);
     }
 
-    /// <summary>Gives every unit below the given one.</summary>
+    // Gives every unit below the given one.
     public class HdOrganizationUnitLookupAppService : IHdOrganizationUnitLookupAppService, ISingletonDependency
     {
         private readonly List<HdOrganizationUnitDto> _units = JsonSerializer.Deserialize<List<HdOrganizationUnitDto>>(
@@ -61,7 +61,7 @@ namespace Jalrinix.Coder.Coding
         Task<string> GetNextCodeAsync(GetCodeRequestDto input);
     }
 
-    /// <summary>Each BusinessName is its own sequence: its last name part, the day and a running number (restarting with the process).</summary>
+    // Each BusinessName is its own sequence: its last name part, the day and a running number (restarting with the process).
     public class CodeGeneratorAppService : ICodeGeneratorAppService, ISingletonDependency
     {
         private readonly ConcurrentDictionary<string, int> _sequences = new();

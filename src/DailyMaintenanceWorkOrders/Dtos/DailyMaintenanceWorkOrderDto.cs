@@ -22,9 +22,7 @@ public class DailyMaintenanceWorkOrderDto : ExtensibleEntityDto<Guid>
     public DateTime? RealBeginTime { get; set; }
     public DateTime? RealEndTime { get; set; }
     public DateTime CreationTime { get; set; }
-    /// <summary>
-    /// 是否超期
-    /// </summary>
+    // 是否超期
     public bool IsTimeOut { get; set; }
     public List<DailyMaintenanceWorkOrderDeviceDto> Devices { get; set; } = [];
     public List<DailyMaintenanceWorkOrderTeamWorkerDto> TeamWorkers { get; set; } = [];

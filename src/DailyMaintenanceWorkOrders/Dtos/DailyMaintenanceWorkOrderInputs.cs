@@ -13,13 +13,9 @@ public class DailyMaintenanceWorkOrderGetListInput : PagedAndSortedResultRequest
     public bool? IncludeChildOrgs { get; set; }
     public Guid? DeviceId { get; set; }
     public string? DevicePosition { get; set; }
-    /// <summary>
-    /// 快捷状态：0 未完成，1 超期未完成，2 超期，3 超期完成，4 超期关闭，5 我审批的
-    /// </summary>
+    // 快捷状态：0 未完成，1 超期未完成，2 超期，3 超期完成，4 超期关闭，5 我审批的
     public int? QuickState { get; set; }
-    /// <summary>
-    /// 逗号分隔的状态值
-    /// </summary>
+    // 逗号分隔的状态值
     public string? States { get; set; }
     public DailyMaintenanceAuditState? AuditState { get; set; }
     public Guid? Executor { get; set; }

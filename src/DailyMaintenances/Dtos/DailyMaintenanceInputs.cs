@@ -12,9 +12,7 @@ public class DailyMaintenanceGetListInput : PagedAndSortedResultRequestDto
     public bool? CronTypeIsNone { get; set; }
 }
 
-/// <summary>
-/// 方案只能编制创建
-/// </summary>
+// 方案只能编制创建
 public class CreateDailyMaintenanceDto
 {
 }
@@ -30,9 +28,7 @@ public class UpdateDailyMaintenanceDto
 
 public class DailyMaintenanceDrawUpInput
 {
-    /// <summary>
-    /// 为空则创建，否则修改该方案
-    /// </summary>
+    // 为空则创建，否则修改该方案
     public Guid? DailyMaintenanceId { get; set; }
     public string? Code { get; set; }
     public string Name { get; set; }
@@ -94,9 +90,7 @@ public class UnBindDailyMaintenanceArticlesInput
 
 public class CreateSnapshotDto
 {
-    /// <summary>
-    /// 方案Id，为空则为所有方案
-    /// </summary>
+    // 方案Id，为空则为所有方案
     public Guid? Id { get; set; }
 }
 

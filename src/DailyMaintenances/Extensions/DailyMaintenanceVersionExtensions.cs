@@ -2,9 +2,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Extensions;
 
 public static class DailyMaintenanceVersionExtensions
 {
-    /// <summary>
-    /// 下一个版本，末位加一："1.0" 为 "1.1"；没有版本为 "1.0"
-    /// </summary>
+    // 下一个版本，末位加一："1.0" 为 "1.1"；没有版本为 "1.0"
     public static string GetNextVersion(this string? version)
     {
         if (version.IsNullOrWhiteSpace())
