@@ -17,9 +17,9 @@ public class DailyMaintenanceManagementEntityFrameworkCoreModule : AbpModule
     }
 
     // 数据库不存在时创建
-    public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)
+    public override void OnApplicationInitialization(ApplicationInitializationContext context)
     {
         using var scope = context.ServiceProvider.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<DailyMaintenanceManagementDbContext>().Database.EnsureCreatedAsync();
+        scope.ServiceProvider.GetRequiredService<DailyMaintenanceManagementDbContext>().Database.EnsureCreated();
     }
 }

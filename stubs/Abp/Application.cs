@@ -85,7 +85,6 @@ namespace Volo.Abp.Application
             context.Services.AddSingleton<IAuthorizationPolicyProvider, AuthenticatedUserPolicyProvider>();
             context.Services.AddDistributedMemoryCache();
             context.Services.AddSingleton(typeof(Caching.IDistributedCache<>), typeof(Caching.DistributedCache<>));
-            context.Services.AddHttpContextAccessor();
         }
     }
 

@@ -12,9 +12,6 @@ namespace Volo.Abp.Data
 
     public class ExtraPropertyDictionary : Dictionary<string, object?>
     {
-        public ExtraPropertyDictionary() { }
-        public ExtraPropertyDictionary(IDictionary<string, object?> values) : base(values) { }
-
         public static string ToJson(ExtraPropertyDictionary? values) => JsonSerializer.Serialize(values ?? new ExtraPropertyDictionary(), (JsonSerializerOptions?)null);
 
         public static ExtraPropertyDictionary FromJson(string? json)
@@ -114,6 +111,5 @@ namespace Volo.Abp.Domain.Entities
     public class EntityNotFoundException(Type entityType, object? id = null)
         : AbpException(id == null ? $"There is no such an entity given condition. Entity type: {entityType.FullName}" : $"There is no such an entity. Entity type: {entityType.FullName}, id: {id}")
     {
-        public Type EntityType { get; } = entityType;
     }
 }

@@ -58,14 +58,12 @@ namespace Volo.Abp.Users
 {
     public interface ICurrentUser
     {
-        bool IsAuthenticated { get; }
         Guid? Id { get; }
         string? UserName { get; }
     }
 
     public class CurrentUser(ICurrentPrincipalAccessor principalAccessor) : ICurrentUser, ITransientDependency
     {
-        public bool IsAuthenticated => Id.HasValue;
         public Guid? Id => Guid.TryParse(principalAccessor.Principal?.FindFirst(ClaimTypes.NameIdentifier)?.Value, out var id) ? id : null;
         public string? UserName => principalAccessor.Principal?.FindFirst(ClaimTypes.Name)?.Value;
     }

@@ -14,13 +14,10 @@ public class DailyMaintenancePackageDto : EntityDto<Guid>
     public DailyMaintenanceDto? DailyMaintenance { get; set; }
 }
 
-public class DailyMaintenancePackageDeviceDto : EntityDto<Guid>
+public class DailyMaintenancePackageDeviceDto : CreateDailyMaintenancePackageDeviceDto, IEntityDto<Guid>
 {
+    public Guid Id { get; set; }
     public Guid DailyMaintenancePackageId { get; set; }
-    public Guid DeviceId { get; set; }
-    public string DeviceName { get; set; }
-    public string DeviceCode { get; set; }
-    public int Sort { get; set; }
 }
 
 public class CreateDailyMaintenancePackageDto

@@ -31,17 +31,9 @@ public class DailyMaintenanceWorkOrderDto : ExtensibleEntityDto<Guid>
     public List<string> HistoryAuditors { get; set; } = [];
 }
 
-public class DailyMaintenanceWorkOrderDeviceDto : EntityDto<Guid>
+public class DailyMaintenanceWorkOrderDeviceDto : CreateUpdateDailyMaintenanceWorkOrderDeviceDto, IEntityDto<Guid>
 {
-    public Guid DailyMaintenanceWorkOrderId { get; set; }
-    public string Group { get; set; }
-    public Guid? ParentDeviceId { get; set; }
-    public Guid DeviceId { get; set; }
-    public string DeviceName { get; set; }
-    public string DeviceCode { get; set; }
-    public string? DevicePosition { get; set; }
-    public string? DeviceOrganizationUnit { get; set; }
-    public int Sort { get; set; }
+    public Guid Id { get; set; }
     public bool IsCompleted { get; set; }
     public List<DailyMaintenanceWorkOrderDeviceExecutorDto> Executors { get; set; } = [];
     public List<DailyMaintenanceWorkOrderDeviceLinkWorkOrderDto> WorkOrders { get; set; } = [];
@@ -62,11 +54,9 @@ public class DailyMaintenanceWorkOrderDeviceLinkWorkOrderDto
     public DateTime LinkTime { get; set; }
 }
 
-public class DailyMaintenanceWorkOrderTeamWorkerDto : EntityDto<Guid>
+public class DailyMaintenanceWorkOrderTeamWorkerDto : CreateUpdateDailyMaintenanceWorkOrderTeamWorkerDto, IEntityDto<Guid>
 {
-    public Guid DailyMaintenanceWorkOrderId { get; set; }
-    public Guid Executor { get; set; }
-    public string ExecutorName { get; set; }
+    public Guid Id { get; set; }
 }
 
 public class DailyMaintenanceWorkOrderOperateRecordDto

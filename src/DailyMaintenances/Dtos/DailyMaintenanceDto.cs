@@ -5,7 +5,6 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Dtos;
 
 public class DailyMaintenanceDto : EntityDto<Guid>
 {
-    public Guid? TenantId { get; set; }
     public string Code { get; set; }
     public string Name { get; set; }
     public string? Description { get; set; }
@@ -55,13 +54,11 @@ public class DailyMaintenanceDeviceDto : EntityDto<Guid>
     public List<DailyMaintenanceDeviceSopDto> Sops { get; set; } = [];
 }
 
-public class DailyMaintenanceDeviceSopDto : EntityDto<Guid>
+public class DailyMaintenanceDeviceSopDto : CreateDailyMaintenanceDeviceSopDto, IEntityDto<Guid>
 {
+    public Guid Id { get; set; }
     public Guid DailyMaintenanceId { get; set; }
     public Guid DailyMaintenanceDeviceId { get; set; }
-    public Guid CompanyListDataItemId { get; set; }
-    public int CompanyListDataItemSort { get; set; }
-    public int ProductTreeNodeSort { get; set; }
 }
 
 public class DailyMaintenanceCronDto : EntityDto<Guid>

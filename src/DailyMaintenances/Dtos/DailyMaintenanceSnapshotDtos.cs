@@ -2,11 +2,9 @@ using Volo.Abp.Application.Dtos;
 
 namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Dtos;
 
-public class DailyMaintenanceSnapshotDto : EntityDto<Guid>
+public class DailyMaintenanceSnapshotDto : CreateUpdateDailyMaintenanceSnapshotDto, IEntityDto<Guid>
 {
-    public Guid DailyMaintenanceId { get; set; }
-    public string Version { get; set; }
-    public string Content { get; set; }
+    public Guid Id { get; set; }
     public DateTime CreationTime { get; set; }
 }
 
