@@ -1,12 +1,15 @@
 using System.Security.Claims;
 using Jalrinix.DailyMaintenanceManagement.DailyMaintenances;
 using Jalrinix.DailyMaintenanceManagement.DailyMaintenances.Dtos;
+using Jalrinix.DailyMaintenanceManagement.DailyMaintenanceWorkOrders;
 using Jalrinix.DailyMaintenanceManagement.EntityFrameworkCore;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp;
 using Volo.Abp.Autofac;
+using Volo.Abp.BackgroundJobs;
+using Volo.Abp.DependencyInjection;
 using Volo.Abp.Modularity;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Security.Claims;
@@ -17,6 +20,14 @@ namespace Jalrinix.DailyMaintenanceManagement;
 [DependsOn(typeof(DailyMaintenanceManagementApplicationModule), typeof(DailyMaintenanceManagementEntityFrameworkCoreModule))]
 public class DailyMaintenanceManagementTestModule : AbpModule
 {
+}
+
+// Records the statistic that the sample service enqueues.
+public class StatisticJobRecorder : AsyncBackgroundJob<DailyMaintenanceWorkOrderUpdateStatisticArgs>, ISingletonDependency
+{
+    public TaskCompletionSource<DailyMaintenanceWorkOrderUpdateStatisticArgs> Received { get; } = new();
+
+    public override Task ExecuteAsync(DailyMaintenanceWorkOrderUpdateStatisticArgs args) => Task.FromResult(Received.TrySetResult(args));
 }
 
 // Starts the modules as the host does, on an in-memory SQLite database; each call runs like a request.

@@ -1,3 +1,5 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp;
 using Volo.Abp.Domain.Entities;
 using Xunit;
@@ -6,8 +8,10 @@ namespace Jalrinix.DailyMaintenanceManagement;
 
 using DailyMaintenances;
 using DailyMaintenances.Dtos;
+using DailyMaintenancePackages;
 using DailyMaintenanceWorkOrderResults;
 using DailyMaintenanceWorkOrders;
+using EntityFrameworkCore;
 using Samples;
 using Settings;
 using Settings.Dtos;
@@ -78,7 +82,6 @@ public class PlanJobTests : DailyMaintenanceTestBase
         Assert.Equal(5, (await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.GetAsync(device.Id))).Sort);
         await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.DeleteAsync(device.Id));
         Assert.Equal(2, await CountDevicesAsync(plan.Id));
-        Assert.Equal(0, await CountDevicesAsync(device.Id));
     }
 
     [Fact]
@@ -153,6 +156,8 @@ public class PlanJobTests : DailyMaintenanceTestBase
     public async Task Snapshots_store_each_version_once_and_the_plan_reads_or_enables_one()
     {
         var plan = await DrawUpPlanAsync();
+        await CallAsync((IDailyMaintenanceSnapshotAppService snapshots) => snapshots.PublishSnapshotAsync(plan.Id));
+        Assert.Null(Assert.Single((await CallAsync((IDailyMaintenanceSnapshotAppService snapshots) => snapshots.GetListAsync(new()))).Items).Version);
         await CallPlansAsync(plans => plans.PublishAsync(plan.Id));
         await CallPlansAsync(plans => plans.CreateSnapshotAsync(new()));
         await CallPlansAsync(plans => plans.DrawUpAsync(new() { DailyMaintenanceId = plan.Id, Code = plan.Code, Crons = [new() { Name = "Morning round", DeviceIds = [DeviceIds[0]] }] }));
@@ -182,13 +187,17 @@ public class PlanJobTests : DailyMaintenanceTestBase
     }
 
     [Fact]
-    public async Task Sample_answers_42_enqueues_statistic_and_deletes_all()
+    public async Task Sample_answers_42_enqueues_the_days_statistic_and_deletes_all()
     {
         Assert.Equal(42, (await CallAsync((ISampleAppService sample) => sample.GetAsync())).Value);
         Assert.Equal(42, (await CallAsync((ISampleAppService sample) => sample.GetAuthorizedAsync())).Value);
-        await CallAsync((ISampleAppService sample) => sample.StatisticAsync(DateTime.Now));
-        await DrawUpPlanAsync();
+        await CallAsync((ISampleAppService sample) => sample.StatisticAsync(new DateTime(2026, 12, 14, 15, 30, 0)));
+        var statistic = await ServiceProvider.GetRequiredService<StatisticJobRecorder>().Received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((TenantId, new DateTime(2026, 12, 14)), (statistic.TenantId, statistic.StatisticTime));
+        await TriggerAsync((await DrawUpPlanAsync()).Id);
         await CallAsync((ISampleAppService sample) => sample.DeleteAllAsync());
-        await AssertListedAsync(new(), 0);
+        Task<int> CountAsync<T>() where T : class => CallAsync((DailyMaintenanceManagementDbContext db) => db.Set<T>().CountAsync());
+        Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { await CountAsync<DailyMaintenance>(), await CountAsync<DailyMaintenancePackage>(),
+            await CountAsync<DailyMaintenanceWorkOrder>(), await CountAsync<DailyMaintenanceWorkOrderResult>() });
     }
 }

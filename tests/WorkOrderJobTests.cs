@@ -105,7 +105,7 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
     public async Task Execute_starts_stop_pauses_and_continue_resumes_an_order()
     {
         var id = (await TriggerSessionAsync())[0].Id;
-        Task StopAsync() => CallOrdersAsync(s => s.StopAsync(new() { DailyMaintenanceWorkOrderId = id, StopReason = "no parts", EndTime = Today }));
+        Task StopAsync(int endDay = 0) => CallOrdersAsync(s => s.StopAsync(new() { DailyMaintenanceWorkOrderId = id, StopReason = "no parts", EndTime = Today.AddDays(endDay) }));
         Task ContinueAsync() => CallOrdersAsync(s => s.ContinueAsync(new() { DailyMaintenanceWorkOrderId = id, EndTime = Today.AddDays(6) }));
         await AssertRefusedAsync(() => ExecuteAsync(id), "工单不在待处理或已暂停，当前状态[Unassigned]！");
         await AssignAsync(id);
@@ -116,6 +116,12 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
         Assert.Equal(Today, paused.RealBeginTime);
         Assert.Equal(Today, paused.EndTime);
         Assert.Equal("no parts", paused.ExtraProperties["StopReason"]);
+        // A paused order has not ended: it takes a helper and is stopped again with new times.
+        await CallOrdersAsync(s => s.CooperateAsync(new() { DailyMaintenanceWorkOrderId = id, Executor = Guid.NewGuid(), ExecutorName = "Carl" }));
+        await StopAsync(1);
+        var stoppedAgain = await GetOrderAsync(id);
+        Assert.Equal(2, stoppedAgain.TeamWorkers.Count);
+        Assert.Equal(Today.AddDays(1), stoppedAgain.EndTime);
         await ExecuteAsync(id);
         await StopAsync();
         await ContinueAsync();
@@ -124,7 +130,7 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
         Assert.Equal(Today.AddDays(6), resumed.EndTime);
         await AssertRefusedAsync(ContinueAsync, "工单不在已暂停，当前状态[WorkInProgress]！");
         await CloseAsync(id);
-        await AssertRefusedAsync(StopAsync, "工单已经已处理或已完成，无法发起暂停请求，当前状态[Closed]！");
+        await AssertRefusedAsync(() => StopAsync(), "工单已经已处理或已完成，无法发起暂停请求，当前状态[Closed]！");
     }
 
     [Fact]
@@ -134,18 +140,23 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
         var id = Assert.Single(await TriggerSessionAsync()).Id;
         await SubmitAsync(id, DeviceIds[0], allOk: false);
         await SubmitAsync(id, DeviceIds[1]);
-        await CallOrdersAsync(s => s.TryCompleteAsync(new() { DailyMaintenanceWorkOrderId = id }));
         var partly = await GetOrderAsync(id);
         Assert.Equal(Unassigned, partly.State);
         Assert.Equal(DeviceIds[1], partly.Devices.Single(device => device.IsCompleted).DeviceId);
         var notOk = partly.Devices.Single(device => device.DeviceId == DeviceIds[0]).Results[1];
         Assert.False(notOk.IsOk);
         Assert.Equal("photo", notOk.Attachments.Single().FileToken);
+        await AssignAsync(id);
+        await ExecuteAsync(id);
         await SubmitAsync(id, DeviceIds[0]);
         var completed = await GetOrderAsync(id);
         Assert.Equal(Completed, completed.State);
         Assert.NotNull(completed.RealEndTime);
         Assert.False(completed.IsTimeOut);
+        // Begun and ended with every result in: TryComplete completes it again after a close.
+        await CloseAsync(id);
+        await CallOrdersAsync(s => s.TryCompleteAsync(new() { DailyMaintenanceWorkOrderId = id }));
+        Assert.Equal(Completed, (await GetOrderAsync(id)).State);
         await AssertRefusedAsync(() => SubmitAsync(id, Guid.Empty), $"设备({Guid.Empty})不在工单中");
         await AssertRefusedAsync(() => SubmitAsync(id, DeviceIds[0], itemId: Guid.Empty), "设备()不存在结果项()");
     }

@@ -6,8 +6,8 @@ public enum DailyMaintenanceWorkOrderState
     Created = 0,
     Unassigned = 1,
     Pending = 2,
-    WorkInProgress = 3,
-    PauseInProgress = 4,
+    PauseInProgress = 3,
+    WorkInProgress = 4,
     Completed = 5,
     Closed = 6
 }

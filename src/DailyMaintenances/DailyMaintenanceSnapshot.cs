@@ -8,14 +8,14 @@ public class DailyMaintenanceSnapshot : CreationAuditedAggregateRoot<Guid>, IMul
 {
     public Guid? TenantId { get; private set; }
     public Guid DailyMaintenanceId { get; private set; }
-    public string Version { get; private set; }
+    public string? Version { get; private set; }
     public string Content { get; private set; }
 
     protected DailyMaintenanceSnapshot()
     {
     }
 
-    public DailyMaintenanceSnapshot(Guid id, Guid dailyMaintenanceId, string version, string content, Guid? tenantId)
+    public DailyMaintenanceSnapshot(Guid id, Guid dailyMaintenanceId, string? version, string content, Guid? tenantId)
         : base(id)
     {
         DailyMaintenanceId = dailyMaintenanceId;

@@ -17,6 +17,6 @@ public class DailyMaintenanceSnapshotGetListInput : PagedAndSortedResultRequestD
 public class CreateUpdateDailyMaintenanceSnapshotDto
 {
     public Guid DailyMaintenanceId { get; set; }
-    public string Version { get; set; }
+    public string? Version { get; set; }
     public string Content { get; set; }
 }
