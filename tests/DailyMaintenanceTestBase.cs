@@ -14,6 +14,7 @@ using Volo.Abp.Modularity;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Security.Claims;
 using Volo.Abp.Uow;
+using Xunit;
 
 namespace Jalrinix.DailyMaintenanceManagement;
 
@@ -82,13 +83,22 @@ public abstract class DailyMaintenanceTestBase : IDisposable
             Name = name, CronType = cronType, OrganizationUnitId = UnitId,
             Models = [new() { DeviceModelId = Guid.NewGuid(), DeviceModelName = "M1", DeviceIds = [.. DeviceIds], CompanyListDataItemIds = [.. ItemIds] }]
         }));
+        var plan = (await CallAsync<IDailyMaintenanceAppService, Volo.Abp.Application.Dtos.PagedResultDto<DailyMaintenanceDto>>(s => s.GetListAsync(new() { Filter = name }))).Items.Single();
+        return await WaitUntilDrawnUpAsync(plan.Id);
+    }
+
+    protected async Task<DailyMaintenanceDto> WaitUntilDrawnUpAsync(Guid planId)
+    {
         for (var i = 0; i < 100; i++, await Task.Delay(200))
         {
-            var plan = (await CallAsync<IDailyMaintenanceAppService, Volo.Abp.Application.Dtos.PagedResultDto<DailyMaintenanceDto>>(s => s.GetListAsync(new() { Filter = name }))).Items.Single();
+            var plan = await CallAsync<IDailyMaintenanceAppService, DailyMaintenanceDto>(s => s.GetAsync(planId));
             if (plan.State == DailyMaintenanceState.DrawnUp) return plan;
         }
         throw new TimeoutException("The draw-up job did not finish.");
     }
+
+    protected static async Task AssertRefusedAsync(Func<Task> call, string message)
+        => Assert.Equal(message, (await Assert.ThrowsAsync<UserFriendlyException>(call)).Message);
 
     public void Dispose()
     {

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Volo.Abp;
 using Volo.Abp.Domain.Entities;
 using Xunit;
 
@@ -26,15 +25,6 @@ public class PlanJobTests : DailyMaintenanceTestBase
 
     private Task TriggerAsync(Guid planId) => CallPlansAsync(plans => plans.ManualTriggerAsync(new() { DailyMaintenanceId = planId }));
 
-    private async Task<DailyMaintenanceDto> WaitUntilDrawnUpAsync(Guid planId)
-    {
-        for (var attempt = 0; attempt < 50 && (await GetPlanAsync(planId)).State != DailyMaintenanceState.DrawnUp; attempt++)
-        {
-            await Task.Delay(200);
-        }
-        return await GetPlanAsync(planId);
-    }
-
     private async Task AssertListedAsync(DailyMaintenanceGetListInput input, int totalCount, params string[] names)
     {
         var page = await CallPlansAsync(plans => plans.GetListAsync(input));
@@ -45,8 +35,8 @@ public class PlanJobTests : DailyMaintenanceTestBase
     private async Task<long> CountDevicesAsync(Guid planId)
         => (await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.GetListAsync(new() { DailyMaintenanceId = planId }))).TotalCount;
 
-    private async Task AssertPlansRefuseAsync(Func<IDailyMaintenanceAppService, Task> call, string message)
-        => Assert.Equal(message, (await Assert.ThrowsAsync<UserFriendlyException>(() => CallPlansAsync(call))).Message);
+    private Task AssertPlansRefuseAsync(Func<IDailyMaintenanceAppService, Task> call, string message)
+        => AssertRefusedAsync(() => CallPlansAsync(call), message);
 
     [Fact]
     public async Task DrawUp_gives_each_device_its_SOPs_and_refusals_answer_the_codes_own_messages()

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Volo.Abp;
 using Xunit;
 
 namespace Jalrinix.DailyMaintenanceManagement;
@@ -47,9 +46,6 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
             CompanyListDataItemId = itemId ?? item, IsOk = allOk || index == 0, Attachments = [new() { FileToken = "photo", FileName = "photo" }]
         })] }]
     }));
-
-    private static async Task AssertRefusedAsync(Func<Task> call, string message)
-        => Assert.Equal(message, (await Assert.ThrowsAsync<UserFriendlyException>(call)).Message);
 
     private async Task<List<int>> ListPositionsAsync(List<DailyMaintenanceWorkOrderDto> orders, DailyMaintenanceWorkOrderGetListInput input)
         => [.. (await CallOrdersAsync(s => s.GetListAsync(input))).Items.Select(listed => orders.FindIndex(order => order.Id == listed.Id)).Order()];

@@ -77,7 +77,7 @@ public class DailyMaintenanceWorkOrderResultAttachment : Entity<Guid>, IHasExtra
         FileSize = fileSize;
     }
 
-    public void SetExtraProperty(string name, object? value) => ExtraProperties[name] = value;
+    public void SetExtraProperty(string name, object? value) => this.SetProperty(name, value);
 }
 
 public class DailyMaintenanceWorkOrderResultSparePart : Entity<Guid>
