@@ -32,9 +32,6 @@ public class PlanJobTests : DailyMaintenanceTestBase
         Assert.Equal(names, page.Items.Select(plan => plan.Name));
     }
 
-    private async Task<long> CountDevicesAsync(Guid planId)
-        => (await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.GetListAsync(new() { DailyMaintenanceId = planId }))).TotalCount;
-
     private Task AssertPlansRefuseAsync(Func<IDailyMaintenanceAppService, Task> call, string message)
         => AssertRefusedAsync(() => CallPlansAsync(call), message);
 
@@ -71,7 +68,7 @@ public class PlanJobTests : DailyMaintenanceTestBase
         await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.UpdateAsync(device.Id, new() { Sort = 5 }));
         Assert.Equal(5, (await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.GetAsync(device.Id))).Sort);
         await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.DeleteAsync(device.Id));
-        Assert.Equal(2, await CountDevicesAsync(plan.Id));
+        Assert.Equal(2, (await CallAsync((IDailyMaintenanceDeviceAppService devices) => devices.GetListAsync(new() { DailyMaintenanceId = plan.Id }))).TotalCount);
     }
 
     [Fact]

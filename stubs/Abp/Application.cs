@@ -62,7 +62,6 @@ namespace Volo.Abp.Application.Dtos
     {
         public IReadOnlyList<T> Items { get; set; } = [];
 
-        public ListResultDto() { }
         public ListResultDto(IReadOnlyList<T> items) => Items = items;
     }
 
@@ -70,7 +69,6 @@ namespace Volo.Abp.Application.Dtos
     {
         public long TotalCount { get; set; }
 
-        public PagedResultDto() { }
         public PagedResultDto(long totalCount, IReadOnlyList<T> items) : base(items) => TotalCount = totalCount;
     }
 }

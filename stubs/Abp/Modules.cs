@@ -145,11 +145,7 @@ namespace Volo.Abp.BackgroundJobs
 {
     public enum BackgroundJobPriority
     {
-        Low = 5,
-        BelowNormal = 10,
-        Normal = 15,
-        AboveNormal = 20,
-        High = 25
+        Normal = 15
     }
 
     public interface IAsyncBackgroundJob<in TArgs>

@@ -104,13 +104,13 @@ namespace Volo.Abp.Json
 {
     public interface IJsonSerializer
     {
-        string Serialize(object? obj, bool camelCase = true, bool indented = false);
+        string Serialize(object? obj, bool camelCase = true);
     }
 
     public class AbpJsonSerializer : IJsonSerializer, ISingletonDependency
     {
-        public string Serialize(object? obj, bool camelCase = true, bool indented = false)
-            => JsonSerializer.Serialize(obj, new JsonSerializerOptions { PropertyNamingPolicy = camelCase ? JsonNamingPolicy.CamelCase : null, WriteIndented = indented });
+        public string Serialize(object? obj, bool camelCase = true)
+            => JsonSerializer.Serialize(obj, new JsonSerializerOptions { PropertyNamingPolicy = camelCase ? JsonNamingPolicy.CamelCase : null });
     }
 }
 

@@ -18,7 +18,6 @@ namespace Jalrinix.EquipmentManagement.Devices
 
     public class AssetDto
     {
-        public Guid Id { get; set; }
         public string? PlaceOfStorage { get; set; }
         public Guid? ManageOrganizationUnitId { get; set; }
     }

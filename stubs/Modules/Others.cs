@@ -12,7 +12,6 @@ namespace DataPipeline.Application.Contracts.OrgaizationUnits
     {
         public Guid Id { get; set; }
         public Guid? ParentId { get; set; }
-        public string Name { get; set; } = "";
     }
 
     public interface IHdOrganizationUnitLookupAppService
