@@ -49,10 +49,9 @@ namespace Jalrinix.DailyMaintenanceManagement
             CreateMap<CreateDailyMaintenanceDeviceSopDto, DailyMaintenanceDeviceSop>(MemberList.Source);
             CreateMap<UpdateDailyMaintenanceDeviceSopDto, DailyMaintenanceDeviceSop>(MemberList.Source);
 
-            // DeviceIds is stored as one comma-joined string. Every piece must parse as a Guid: an
-            // empty string or a trailing comma makes Guid.Parse throw and the mapping fails.
+            // DeviceIds is stored as one comma-joined string; empty pieces are skipped.
             CreateMap<DailyMaintenanceCron, DailyMaintenanceCronDto>()
-                .ForMember(x => x.DeviceIds, x => x.MapFrom(d => d.DeviceIds.Split(",", StringSplitOptions.None)
+                .ForMember(x => x.DeviceIds, x => x.MapFrom(d => d.DeviceIds.Split(",", StringSplitOptions.RemoveEmptyEntries)
                                                                             .Select(Guid.Parse)
                                                                             .ToList()));
 

@@ -65,7 +65,7 @@ public abstract class DailyMaintenanceTestBase : IDisposable
         using var scope = ServiceProvider.CreateScope();
         using var tenant = scope.ServiceProvider.GetRequiredService<ICurrentTenant>().Change(TenantId);
         using var principal = scope.ServiceProvider.GetRequiredService<ICurrentPrincipalAccessor>().Change(new ClaimsPrincipal(new ClaimsIdentity(
-            [new Claim(ClaimTypes.NameIdentifier, (userId ?? UserId).ToString()), new Claim(ClaimTypes.Name, "alice")], "Test")));
+            [new Claim(ClaimTypes.NameIdentifier, (userId ?? UserId).ToString()), new Claim(ClaimTypes.Name, "alice")], userId == Guid.Empty ? null : "Test")));
         using var unitOfWork = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>().Begin();
         var result = await action(scope.ServiceProvider.GetRequiredService<TService>());
         await unitOfWork.CompleteAsync();

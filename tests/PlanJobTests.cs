@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Entities;
 using Xunit;
 
@@ -93,6 +94,8 @@ public class PlanJobTests : DailyMaintenanceTestBase
     {
         var plan = await DrawUpPlanAsync();
         var update = new UpdateDailyMaintenanceDto { Name = "Line B", Description = "Oil", OrganizationUnitId = Guid.NewGuid(), BeginTime = DateTime.Today, EndTime = DateTime.Today.AddDays(1) };
+        foreach (var call in new Func<IDailyMaintenanceAppService, Task>[] { plans => plans.GetAsync(plan.Id), plans => plans.GetListAsync(new()), plans => plans.UpdateAsync(plan.Id, update), plans => plans.DeleteAsync(plan.Id) })
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => CallAsync(call, Guid.Empty));
         await CallPlansAsync(plans => plans.PublishAsync(plan.Id));
         Assert.Equal("1.0", (await GetPlanAsync(plan.Id)).Version);
         await AssertPlansRefuseAsync(plans => plans.UpdateAsync(plan.Id, update), "任务在审核或已发布，不能编辑！");
@@ -143,6 +146,8 @@ public class PlanJobTests : DailyMaintenanceTestBase
     public async Task Snapshots_store_each_version_once_and_the_plan_reads_or_enables_one()
     {
         var plan = await DrawUpPlanAsync();
+        foreach (var call in new Func<IDailyMaintenanceSnapshotAppService, Task>[] { snapshots => snapshots.PublishSnapshotAsync(plan.Id), snapshots => snapshots.EnableSnapshotAsync(plan.Id, "1.0") })
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => CallAsync(call, Guid.Empty));
         await CallAsync((IDailyMaintenanceSnapshotAppService snapshots) => snapshots.PublishSnapshotAsync(plan.Id));
         Assert.Null(Assert.Single((await CallAsync((IDailyMaintenanceSnapshotAppService snapshots) => snapshots.GetListAsync(new()))).Items).Version);
         await CallPlansAsync(plans => plans.PublishAsync(plan.Id));

@@ -211,15 +211,17 @@ public class WorkOrderJobTests : DailyMaintenanceTestBase
         // Past their end: 0 closed, 1 unassigned, 2 in progress, 3 completed; in time: 4 closed, 5 unassigned.
         int[][] expectedByQuickState =
         [
-            [4],          // 0: in time and ended
+            [5],          // 0: in time, not ended
             [1],          // 1: deferred, not started
             [1, 2],       // 2: deferred, not finished
             [0, 3],       // 3: deferred and ended
-            [0, 1, 2, 3], // 4: deferred
+            [0],          // 4: deferred and closed
             [1, 5]        // 5: awaiting my approval
         ];
         for (var quickState = 0; quickState < 6; quickState++)
             Assert.Equal(expectedByQuickState[quickState], await ListPositionsAsync(orders, new() { QuickState = quickState }));
+        foreach (var (userId, count) in new[] { (UserId, 2), (_worker, 0) })
+            Assert.Equal(count, await CallAsync((IDailyMaintenanceWorkOrderAppService s) => s.GetListCountAsync(new() { QuickState = 5 }), userId));
         Assert.Equal([1, 3, 5], await ListPositionsAsync(orders, new() { States = $"{(int)Unassigned},{(int)Completed}" }));
     }
 }

@@ -248,8 +248,11 @@ public class DailyMaintenanceWorkOrderAppService :
                 // 未完成
                 case 0:
                     isDeferred = false;
-                    states.Add(DailyMaintenanceWorkOrderState.Completed);
-                    states.Add(DailyMaintenanceWorkOrderState.Closed);
+                    states.Add(DailyMaintenanceWorkOrderState.Created);
+                    states.Add(DailyMaintenanceWorkOrderState.Unassigned);
+                    states.Add(DailyMaintenanceWorkOrderState.Pending);
+                    states.Add(DailyMaintenanceWorkOrderState.PauseInProgress);
+                    states.Add(DailyMaintenanceWorkOrderState.WorkInProgress);
                     break;
                 // 超期未完成
                 case 1:
@@ -275,6 +278,7 @@ public class DailyMaintenanceWorkOrderAppService :
                 // 超期关闭
                 case 4:
                     isDeferred = true;
+                    states.Add(DailyMaintenanceWorkOrderState.Closed);
                     break;
                 // 我审批的
                 case 5:
@@ -370,7 +374,7 @@ public class DailyMaintenanceWorkOrderAppService :
     {
         // 构建缓存键
         // 转Json是为了进行参数标准化，例如：1和1.0反序列化后都是1，这样就可以避免缓存不命中
-        var cacheKey = _serializer.Serialize(input, camelCase: true);
+        var cacheKey = _serializer.Serialize(input, camelCase: true) + CurrentUser.Id;
 
         // 尝试从缓存获取计数，如果不存在则查询数据库并缓存 60 秒
         var cacheResult = await OrderCountCache.GetOrAddAsync(cacheKey, async () =>
@@ -380,7 +384,7 @@ public class DailyMaintenanceWorkOrderAppService :
             return new OrderCountCacheItem { Value = totalCount };
         }, () => new DistributedCacheEntryOptions
         {
-            SlidingExpiration = TimeSpan.FromSeconds(60) // 60 秒滑动过期
+            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(60) // 60 秒后过期
         }).ConfigureAwait(false);
 
         return cacheResult.Value;
@@ -669,7 +673,7 @@ public class DailyMaintenanceWorkOrderAppService :
         }
 
         // 判断设备是否整个工单是否分配给该协作人
-        var teamWorkerExecuted = workOrder.Devices.SelectMany(x => x.Executors).Any(x => x.UserId == CurrentUser.Id);
+        var teamWorkerExecuted = workOrder.Devices.SelectMany(x => x.Executors).Any(x => x.UserId == input.Executor);
 
         if (teamWorkerExecuted)
         {

@@ -55,6 +55,7 @@ public class DailyMaintenanceWorkOrderDeviceAppService : CrudAppService<
     [UnitOfWork(isTransactional: true)]
     public async Task LinkWorkOrderAsync(CreateDailyMaintenanceWorkOrderDeviceLinkWorkOrderDto input)
     {
+        await CheckPolicyAsync(UpdatePolicyName);
         var dailyMaintenanceWorkOrderDevice = await _repository.GetAsync(input.DailyMaintenanceWorkOrderDeviceId);
         if (dailyMaintenanceWorkOrderDevice.WorkOrders.All(x => x.WorkOrderId != input.WorkOrderId))
         {

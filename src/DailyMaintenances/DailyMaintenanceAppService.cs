@@ -98,6 +98,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
         /// <returns></returns>
         public override async Task<DailyMaintenanceDto> UpdateAsync(Guid id, UpdateDailyMaintenanceDto input)
         {
+            await CheckPolicyAsync(UpdatePolicyName).ConfigureAwait(false);
             var dailyMaintenance = await _dailyMaintenanceRepository.GetAsync(id).ConfigureAwait(false);
             if (dailyMaintenance.AuditState is DailyMaintenanceAuditState.Auditing or DailyMaintenanceAuditState.AuditPass ||
                 dailyMaintenance.State >= DailyMaintenanceState.Published)
@@ -117,6 +118,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
 
         public override async Task DeleteAsync(Guid id)
         {
+            await CheckPolicyAsync(DeletePolicyName).ConfigureAwait(false);
             var dailyMaintenance = await _dailyMaintenanceRepository.GetAsync(id).ConfigureAwait(false);
             dailyMaintenance.Disable();
             await _dailyMaintenanceRepository.UpdateAsync(dailyMaintenance).ConfigureAwait(false);
@@ -124,12 +126,14 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
 
         public override async Task<DailyMaintenanceDto> GetAsync(Guid id)
         {
+            await CheckPolicyAsync(GetPolicyName).ConfigureAwait(false);
             var result = await _dailyMaintenanceRepository.GetAsync(id).ConfigureAwait(false);
             return await MapToGetListOutputDtoAsync(result).ConfigureAwait(false);
         }
 
         public override async Task<PagedResultDto<DailyMaintenanceDto>> GetListAsync(DailyMaintenanceGetListInput input)
         {
+            await CheckPolicyAsync(GetListPolicyName).ConfigureAwait(false);
             var entities = await _dailyMaintenanceRepository.GetListAsync(
                 input.Filter,
                 input.OrganizationUnitId,

@@ -41,11 +41,13 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
         
         public async Task PublishSnapshotAsync(Guid dailyMaintenanceId)
         {
+            await CheckPolicyAsync(CreatePolicyName).ConfigureAwait(false);
             await _dailyMaintenanceManager.CreateSnapshotAsync(dailyMaintenanceId).ConfigureAwait(false);
         }
         
         public async Task EnableSnapshotAsync(Guid dailyMaintenanceId, string version)
         {
+            await CheckPolicyAsync(UpdatePolicyName).ConfigureAwait(false);
             var dailyMaintenance= await _dailyMaintenanceRepository
                 .GetAsync(dailyMaintenanceId).ConfigureAwait(false);
             

@@ -2,6 +2,7 @@ using Jalrinix.DailyMaintenanceManagement.Settings.Dtos;
 using Jalrinix.DailyMaintenanceManagement.Settings;
 using System.Threading.Tasks;
 using Volo.Abp.SettingManagement;
+using Microsoft.AspNetCore.Authorization;
 using System;
 
 namespace Jalrinix.DailyMaintenanceManagement.Settings
@@ -23,6 +24,7 @@ namespace Jalrinix.DailyMaintenanceManagement.Settings
                 OnlyOneOrder = Boolean.Parse(await _settingManager.GetOrNullForCurrentTenantAsync("DailyMaintenancePackage.OnlyOneOrder")),
             };
         }
+        [Authorize]
         public async Task SetDailyMaintenancePackageSettingAsync(DailyMaintenancePackageSettingDto input)
         {
             await _settingManager.SetForCurrentTenantAsync("DailyMaintenancePackage.AutoAffirm", input.AutoAffirm.ToString());
@@ -40,6 +42,7 @@ namespace Jalrinix.DailyMaintenanceManagement.Settings
                 CompleteAfterReturn = Boolean.Parse(await _settingManager.GetOrNullForCurrentTenantAsync("DailyMaintenanceWorkOrder.CompleteAfterReturn")),
             };
         }
+        [Authorize]
         public async Task SetDailyMaintenanceWorkOrderSettingAsync(DailyMaintenanceWorkOrderSettingDto input)
         {
             await _settingManager.SetForCurrentTenantAsync("DailyMaintenanceWorkOrder.AutoDispatch", input.AutoDispatch.ToString());
