@@ -152,15 +152,15 @@ public class DailyMaintenanceWorkOrderAppService :
         
         workOrderDto.ProcessTaskDtos = (await _processInstanceAppService.GetProcessTaskList(workOrderDto.Id.ToString()).ConfigureAwait(false)).Data;
         
-        var revokeRecord = await _dailyMaintenanceWorkOrderOperateRecordRepository.GetLatestRecordAsync(
+        var assignRecord = await _dailyMaintenanceWorkOrderOperateRecordRepository.GetLatestRecordAsync(
             entity.Id, 
-            new List<DailyMaintenanceWorkOrderOperateType>(1) { DailyMaintenanceWorkOrderOperateType.Assign }).ConfigureAwait(false);
+            [DailyMaintenanceWorkOrderOperateType.Assign]).ConfigureAwait(false);
 
-        if (revokeRecord != null)
+        if (assignRecord != null)
         {
             var processInstance = (await _historicProcessInstanceAppService.GetListAsync(new GetHistoricProcessInstanceRequestDto()
             {
-                ProcessInstanceId = revokeRecord.ProcessInstanceId.ToString(),
+                ProcessInstanceId = assignRecord.ProcessInstanceId.ToString(),
                 IncludeTaskLocalVariables = false,
                 OnlyRuntimeTasks = false,
                 Start = 0,
@@ -283,10 +283,10 @@ public class DailyMaintenanceWorkOrderAppService :
                 // 我审批的
                 case 5:
                     var auditor = CurrentUser.GetId();
-                    var ids1 = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new GetAuditingProcessInstanceListDto() { BusinessType = "DailyMaintenanceManagement.DailyMaintenanceWorkOrder.Result", UserId = auditor }).ConfigureAwait(false);
-                    var ids2 = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new GetAuditingProcessInstanceListDto() { BusinessType = "DailyMaintenanceManagement.DailyMaintenanceWorkOrder.Stop", UserId = auditor }).ConfigureAwait(false);
-                    ids = ids1;
-                    ids.AddRange(ids2);
+                    var resultIds = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new GetAuditingProcessInstanceListDto() { BusinessType = "DailyMaintenanceManagement.DailyMaintenanceWorkOrder.Result", UserId = auditor }).ConfigureAwait(false);
+                    var stopIds = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new GetAuditingProcessInstanceListDto() { BusinessType = "DailyMaintenanceManagement.DailyMaintenanceWorkOrder.Stop", UserId = auditor }).ConfigureAwait(false);
+                    ids = resultIds;
+                    ids.AddRange(stopIds);
                     ids = ids.Distinct().ToList();
                     break;
             }
@@ -504,8 +504,7 @@ public class DailyMaintenanceWorkOrderAppService :
                         {
                             workOrderResult.Attachments.Remove(item);
                         }
-                        var length = result.Attachments.Count - 1;
-                        for (var i = 0; i <= length; i++)
+                        for (var i = 0; i < result.Attachments.Count; i++)
                         {
                             var attachmentDto = result.Attachments[i];
                             
