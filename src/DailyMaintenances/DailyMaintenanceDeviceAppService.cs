@@ -36,7 +36,7 @@ public class DailyMaintenanceDeviceAppService : CrudAppService<DailyMaintenanceD
 
     protected override async Task<IQueryable<DailyMaintenanceDevice>> CreateFilteredQueryAsync(DailyMaintenanceDeviceGetListInput input)
     {
-        // With no order id given, the list is not narrowed and spans every order visible to the
+        // With no plan id given, the list is not narrowed and spans every plan visible to the
         // caller.
         return (await base.CreateFilteredQueryAsync(input)).WhereIf(input.DailyMaintenanceId.HasValue, x => x.DailyMaintenanceId == input.DailyMaintenanceId);
     }
@@ -59,7 +59,7 @@ public class DailyMaintenanceDeviceAppService : CrudAppService<DailyMaintenanceD
         //创建设备保养标准
         foreach (var sop in createInput.Sops)
         {
-            // Each procedure row carries the parent's order id and entity id, so the entity must
+            // Each procedure row carries the parent's plan id and entity id, so the entity must
             // already have both from the base mapping; a fresh Guid per row keeps rows distinct
             // even when two given procedures are identical.
             var dailyMaintenanceDeviceSop = new DailyMaintenanceDeviceSop(GuidGenerator.Create(), entity.DailyMaintenanceId, entity.Id, CurrentTenant.Id);
