@@ -41,7 +41,7 @@ namespace Jalrinix.DailyMaintenanceManagement.DailyMaintenances
         
         public async Task PublishSnapshotAsync(Guid dailyMaintenanceId)
         {
-            await CheckPolicyAsync(CreatePolicyName).ConfigureAwait(false);
+            await CheckCreatePolicyAsync().ConfigureAwait(false);
             await _dailyMaintenanceManager.CreateSnapshotAsync(dailyMaintenanceId).ConfigureAwait(false);
         }
         
